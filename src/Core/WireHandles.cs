@@ -4,8 +4,6 @@ using System.Drawing;
 
 namespace Eel.Core
 {
-    public enum WireHandleKind { Move, Insert }
-
     /// <summary>
     /// Index is the waypoint position for Move handles and the segment start for Insert handles.
     /// </summary>

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Eel.Core;
+using Grasshopper;
 using Grasshopper.Kernel;
 
 namespace Eel.Gh

@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using Grasshopper;
 using Grasshopper.GUI;
-using Grasshopper.GUI.Base;
 using Grasshopper.Kernel;
 
 namespace Eel.Gh

@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using Eel.Core;
 using Eel.Gh.Licensing;
 using Grasshopper;
-using Grasshopper.GUI.Base;
 using Grasshopper.GUI.Canvas;
 using Grasshopper.Kernel;
 

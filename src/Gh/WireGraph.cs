@@ -6,22 +6,6 @@ using Grasshopper.Kernel;
 
 namespace Eel.Gh
 {
-    /// <summary>A wire the document draws, with everything the painter and the menus need.</summary>
-    internal sealed class WireRun
-    {
-        public WireKey Key;
-        public WireStyle Style;
-        public IGH_Param Source;
-        public IGH_Param Target;
-        public GH_ParamWireDisplay Display;   // what Grasshopper says to draw
-        public bool SourceSelected;
-        public bool TargetSelected;
-        public PointF SourceGrip;
-        public PointF TargetGrip;
-        public List<PointF> Breaks;
-        public WireRoute Route;
-    }
-
     /// <summary>
     /// Every wire in a document, read from the components and their parameters.
     /// </summary>
@@ -165,22 +149,6 @@ namespace Eel.Gh
                 }
             }
         }
-    }
-
-    /// <summary>
-    /// One wire's two ends and where it is pinned.
-    /// </summary>
-    internal sealed class WireLink
-    {
-        public WireKey Key;
-        public bool Direct;
-        public PointF From;
-        public PointF To;
-
-        /// <summary>
-        /// Where the wire breaks.
-        /// </summary>
-        public List<PointF> Breaks;
     }
 
     /// <summary>

@@ -40,7 +40,7 @@ namespace Eel.Gh
             menu.Items.Add(new WinForms.ToolStripSeparator());
 
             // The break under the cursor can be removed on its own.
-            if (!locked && keys.Count == 1 && handle.HasValue && handle.Value.Kind == WireHandleKind.Break && single != null && handle.Value.Index < single.Waypoints.Count)
+            if (!locked && keys.Count == 1 && handle.HasValue && handle.Value.Kind == WireHandleKind.Move && single != null && handle.Value.Index < single.Waypoints.Count)
             {
                 // The index is copied now so the click removes the break that was under the cursor
                 // when the menu opened.

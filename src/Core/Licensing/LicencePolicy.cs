@@ -66,7 +66,7 @@ namespace Eel.Core.Licensing {
       var next = (record ?? new LicenceRecord()).Clone();
       // A null reply is handled as an unreachable store.
       switch (reply?.Kind ?? LicenceReplyKind.Unreachable) {
-        case LicenceReplyKind.Success: break;
+        case LicenceReplyKind.Accepted: break;
         case LicenceReplyKind.Refused: message = string.IsNullOrEmpty(reply.Error) ? "That key wasn't accepted." : Sentence(reply.Error); return next;
         case LicenceReplyKind.Unreachable: message = "Couldn't reach the licence server. Check your connection and try again."; return next;
       }

@@ -72,8 +72,8 @@ namespace Eel.Gh.Legend
 
         public void SetFamilyColour(Eel.Core.WireFamily family, Color colour)
         {
-            // None is never given a colour, so it never gains a legend row.
-            if (family == Eel.Core.WireFamily.None) return;
+            // Unknown is never given a colour, so it never gains a legend row.
+            if (family == Eel.Core.WireFamily.Unknown) return;
             _familyColours[family] = colour.ToArgb();
         }
 
@@ -132,7 +132,7 @@ namespace Eel.Gh.Legend
                 // Anything already given a colour takes those wires out of every family.
                 if (run.Style?.Colour.HasValue == true) continue;
                 var family = WireTypeReader.FamilyOf(run.Source);
-                if (family != Eel.Core.WireFamily.None) found.Add(family);
+                if (family != Eel.Core.WireFamily.Unknown) found.Add(family);
             }
 
             // Ordered fixes the output order regardless of discovery order.

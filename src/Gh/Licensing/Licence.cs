@@ -160,7 +160,7 @@ namespace Eel.Gh.Licensing
 
                     // A refused activation the server still counted is released again, so it doesn't
                     // use up one of the key's activations.
-                    if (message != null && reply.Kind == LicenceReplyKind.Valid &&
+                    if (message != null && reply.Kind == LicenceReplyKind.Accepted &&
                         !string.IsNullOrEmpty(reply.InstanceId))
                         LicenceServer.Deactivate(key, reply.InstanceId);
                 }

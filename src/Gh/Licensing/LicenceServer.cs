@@ -15,7 +15,8 @@ namespace Eel.Gh.Licensing
   /// </remarks>
   internal static class LicenceServer
   {
-    const string Base = "https://api.lemonsqueezy.com/v1/licenses/";
+    // EEL_LICENCE_SERVER points the calls at another server, read each time one is made.
+    static string Base => Environment.GetEnvironmentVariable("EEL_LICENCE_SERVER") ?? "https://api.lemonsqueezy.com/v1/licenses/";
     const int TimeoutMs = 15000;
 
     public static LicenceReply Activate(string key, string instanceName) =>
