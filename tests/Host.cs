@@ -101,13 +101,53 @@ namespace Eel.Tests
             return all.Select(w => w.Target).OfType<ToolStripDropDown>().Last(m => m.Visible);
         }
 
-        /// <summary>The document painted once on the canvas, into a bitmap.</summary>
-        public static Bitmap Paint(Action<Grasshopper.GUI.Canvas.GH_Canvas> during = null)
+        /// <summary>
+        /// The document painted once into a bitmap, with Eel's wires and dimming painted as the
+        /// canvas events do once the licence check has passed.
+        /// </summary>
+        public static Bitmap Paint()
         {
             var canvas = Editor.Canvas;
-            var bitmap = new Bitmap(1000, 700);
-            using (var graphics = Graphics.FromImage(bitmap)) canvas.PaintDocument(graphics);
+            var bitmap = new Bitmap(canvas.Width, canvas.Height);
+            canvas.CanvasPostPaintWires += WirePainter.PaintWires;
+            canvas.CanvasPostPaintObjects += WirePainter.DimObjects;
+            try
+            {
+                using (var graphics = Graphics.FromImage(bitmap)) canvas.PaintDocument(graphics);
+            }
+            finally
+            {
+                canvas.CanvasPostPaintWires -= WirePainter.PaintWires;
+                canvas.CanvasPostPaintObjects -= WirePainter.DimObjects;
+            }
             return bitmap;
+        }
+
+        /// <summary>
+        /// A private field of an object, or of a type when the object is null; attributes are
+        /// laid out first, as the canvas does before it hands them a click.
+        /// </summary>
+        public static T Field<T>(object owner, string name, Type type = null)
+        {
+            (owner as IGH_Attributes)?.PerformLayout();
+            return (T)(type ?? owner.GetType()).GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static).GetValue(owner);
+        }
+
+        /// <summary>A left click at a canvas point, as the canvas hands it to attributes.</summary>
+        public static GH_CanvasMouseEvent Mouse(PointF at, MouseButtons button = MouseButtons.Left)
+            => new GH_CanvasMouseEvent(Editor.Canvas.Viewport, new MouseEventArgs(button, 1, (int)at.X, (int)at.Y, 0));
+
+        public static PointF Centre(RectangleF box) => new PointF(box.X + box.Width / 2, box.Y + box.Height / 2);
+
+        /// <summary>Pumps the editor's messages until the condition holds or 20 seconds pass.</summary>
+        public static void Until(Func<bool> condition)
+        {
+            var end = DateTime.UtcNow.AddSeconds(20);
+            while (!condition() && DateTime.UtcNow < end)
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(10);
+            }
         }
     }
 }

@@ -208,8 +208,9 @@ namespace Eel.Gh
 					continue;
 				}
 
-				// Each object's shift is decided from its left edge alone.
-				float shift = WireRoom.ShiftFor(cuts, obj.Attributes.Bounds.Left);
+				// Each object's shift is decided from its left edge alone, taken as the field's
+				// boxes have it: shrunk by 1 px, so a cut at a box's edge moves that object too.
+				float shift = WireRoom.ShiftFor(cuts, obj.Attributes.Bounds.Left + 1f);
 				if (shift <= 0f)
 				{
 					continue;

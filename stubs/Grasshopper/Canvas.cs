@@ -360,7 +360,7 @@ namespace Grasshopper.GUI
     /// <summary>The editor window: the canvas and a status bar.</summary>
     public class GH_DocumentEditor : Form
     {
-        private readonly ToolStripStatusLabel _status = new ToolStripStatusLabel();
+        private readonly ToolStripStatusLabel _status = new ToolStripStatusLabel("Ready");
 
         public GH_DocumentEditor()
         {

@@ -191,6 +191,7 @@ namespace Grasshopper.Kernel
                 }
             }
             finally { _solving = false; }
+            DestroyAttributeCache();
             Instances.ActiveCanvas?.Invalidate();
         }
 

@@ -612,7 +612,7 @@ namespace Grasshopper.Kernel.Parameters
     /// <summary>A parameter that takes any data.</summary>
     public class Param_GenericObject : GH_Param<IGH_Goo>
     {
-        public Param_GenericObject() : base("Generic Data", "Data", "Any data", "Params", "Primitive", GH_ParamAccess.item) { }
+        public Param_GenericObject() : base(string.Empty, string.Empty, "Any data", "Params", "Primitive", GH_ParamAccess.item) { }
 
         public override Guid ComponentGuid => new Guid("8ec86459-bf01-4409-baee-174d0d2b13d0");
         public override string TypeName => "Generic Data";
