@@ -7,7 +7,6 @@ using Eel.Gh.Gate;
 using Eel.Gh.Legend;
 using Eel.Gh.Sticky;
 using Eel.Gh.Wireless;
-using GH_IO.Serialization;
 using Grasshopper.GUI.Canvas;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Data;
@@ -23,15 +22,7 @@ namespace Eel.Tests
 
         /// <summary>The object written and read back into a new document, as a save and reopen does.</summary>
         static T Reopened<T>(GH_Document document, T obj) where T : class, IGH_DocumentObject
-        {
-            var archive = new GH_Archive();
-            archive.AppendObject(document, "Definition");
-            var copy = new GH_Document();
-            var read = new GH_Archive();
-            Assert.True(read.Deserialize_Xml(archive.Serialize_Xml()) && read.ExtractObject(copy, "Definition"));
-            copy.NewSolution(true);
-            return (T)copy.FindObject(obj.InstanceGuid);
-        }
+            => (T)Host.Reopen(document).FindObject(obj.InstanceGuid);
 
         [Fact]
         public void EelSwitchFlipsStraightAndUndoTakesItBack()

@@ -54,6 +54,18 @@ namespace Eel.Tests
             return document;
         }
 
+        /// <summary>The document saved as archive text and read back into a new one, solved.</summary>
+        public static GH_Document Reopen(GH_Document document)
+        {
+            var archive = new GH_IO.Serialization.GH_Archive();
+            archive.AppendObject(document, "Definition");
+            var copy = new GH_Document();
+            var read = new GH_IO.Serialization.GH_Archive();
+            Assert.True(read.Deserialize_Xml(archive.Serialize_Xml()) && read.ExtractObject(copy, "Definition"));
+            copy.NewSolution(true);
+            return copy;
+        }
+
         public static T Add<T>(GH_Document document, T obj, float x, float y) where T : IGH_DocumentObject
         {
             obj.Attributes.Pivot = new PointF(x, y);

@@ -6,7 +6,6 @@ using Eel.Core;
 using Eel.Gh;
 using Eel.Gh.Gate;
 using Eel.Gh.Legend;
-using GH_IO.Serialization;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Parameters;
 using Xunit;
@@ -230,12 +229,7 @@ namespace Eel.Tests
             Assert.Null(DocumentBinder.For(other).Get(_first));
             Assert.NotSame(_store, DocumentBinder.For(other));
 
-            var archive = new GH_Archive();
-            archive.AppendObject(_document, "Definition");
-            var reopened = new GH_Document();
-            var read = new GH_Archive();
-            Assert.True(read.Deserialize_Xml(archive.Serialize_Xml()) && read.ExtractObject(reopened, "Definition"));
-            var kept = DocumentBinder.For(reopened);
+            var kept = DocumentBinder.For(Host.Reopen(_document));
             Assert.Equal(1, kept.Count);
             Assert.Equal(Color.Red.ToArgb(), kept.Get(_first).Colour.Value.ToArgb());
         }
