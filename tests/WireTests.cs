@@ -185,6 +185,18 @@ namespace Eel.Tests
         }
 
         [Fact]
+        public void RightClickOnAWireTakesTheClickAndOpensOnlyTheWireMenu()
+        {
+            var canvas = Host.Editor.Canvas;
+            bool shown = false;
+            canvas.ActiveInteraction = new WireMenuInteraction(canvas, Host.Mouse(new PointF(100, 40), MouseButtons.Right), () => shown = canvas.ActiveInteraction == null);
+            Assert.Equal(Grasshopper.GUI.Canvas.GH_ObjectResponse.Handled, canvas.ActiveInteraction.RespondToMouseMove(canvas, Host.Mouse(new PointF(104, 44))));
+            Assert.False(shown);
+            canvas.ActiveInteraction.RespondToMouseUp(canvas, Host.Mouse(new PointF(104, 44), MouseButtons.Right));
+            Assert.True(shown);
+        }
+
+        [Fact]
         public void DraggingABreakIsOneUndoStepAndEscapePutsItBack()
         {
             var style = new WireStyle();
