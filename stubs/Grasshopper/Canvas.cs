@@ -36,7 +36,6 @@ namespace Grasshopper.GUI.Canvas
         public PointF Offset { get; set; }
 
         public PointF UnprojectPoint(PointF control) => new PointF((control.X - Offset.X) / Zoom, (control.Y - Offset.Y) / Zoom);
-        public PointF ProjectPoint(PointF canvas) => new PointF(canvas.X * Zoom + Offset.X, canvas.Y * Zoom + Offset.Y);
 
         public RectangleF VisibleRegion
         {
@@ -328,10 +327,7 @@ namespace Grasshopper.GUI.Canvas.Interaction
     {
         protected GH_AbstractInteraction(GH_Canvas canvas, GH_CanvasMouseEvent mouseEvent, bool deleteSelf = true)
         {
-            Canvas = canvas;
         }
-
-        public GH_Canvas Canvas { get; }
 
         public virtual GH_ObjectResponse RespondToMouseDown(GH_Canvas sender, GH_CanvasMouseEvent e) => GH_ObjectResponse.Ignore;
         public virtual GH_ObjectResponse RespondToMouseMove(GH_Canvas sender, GH_CanvasMouseEvent e) => GH_ObjectResponse.Ignore;
@@ -347,12 +343,10 @@ namespace Grasshopper.GUI
     {
         public GH_CanvasMouseEvent(GH_Viewport viewport, MouseEventArgs e)
         {
-            ControlLocation = e.Location;
             CanvasLocation = viewport.UnprojectPoint(e.Location);
             Button = e.Button;
         }
 
-        public Point ControlLocation { get; }
         public PointF CanvasLocation { get; }
         public MouseButtons Button { get; }
     }

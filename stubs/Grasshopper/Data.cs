@@ -11,7 +11,6 @@ namespace Grasshopper.Kernel.Types
     public interface IGH_Goo
     {
         string TypeName { get; }
-        bool IsValid { get; }
     }
 
     public class GH_Number : IGH_Goo
@@ -19,7 +18,6 @@ namespace Grasshopper.Kernel.Types
         public GH_Number(double value) { Value = value; }
         public double Value { get; set; }
         public string TypeName => "Number";
-        public bool IsValid => !double.IsNaN(Value);
         public override string ToString() => Value.ToString(CultureInfo.InvariantCulture);
     }
 
@@ -28,7 +26,6 @@ namespace Grasshopper.Kernel.Types
         public GH_String(string value) { Value = value; }
         public string Value { get; set; }
         public string TypeName => "Text";
-        public bool IsValid => Value != null;
         public override string ToString() => Value ?? string.Empty;
     }
 }
@@ -73,8 +70,6 @@ namespace Grasshopper.Kernel.Data
 
         public List<T> get_Branch(GH_Path path) => _branches.TryGetValue(path, out var branch) ? branch : null;
         IList IGH_Structure.get_Branch(GH_Path path) => get_Branch(path);
-
-        public IEnumerable<T> AllData(bool skipNulls) => _paths.SelectMany(p => _branches[p]).Where(x => !skipNulls || x != null);
 
         public List<T> EnsurePath(GH_Path path)
         {

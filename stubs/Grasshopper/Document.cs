@@ -56,7 +56,6 @@ namespace Grasshopper.Kernel
         private readonly List<GH_Document> _documents = new List<GH_Document>();
         public event DocumentRemovedEventHandler DocumentRemoved;
 
-        public IList<GH_Document> Documents => _documents.AsReadOnly();
         public void AddDocument(GH_Document document) { if (!_documents.Contains(document)) _documents.Add(document); }
 
         public void RemoveDocument(GH_Document document)
@@ -321,8 +320,6 @@ namespace Grasshopper.Kernel.Undo
         internal GH_UndoServer(GH_Document document) { _document = document; }
 
         public int UndoCount => _undo.Count;
-        public int RedoCount => _redo.Count;
-        public IEnumerable<string> UndoNames => _undo.Select(r => r.Name).ToList();
 
         public Guid PushUndoRecord(string name, IGH_UndoAction action)
         {

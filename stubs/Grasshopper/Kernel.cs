@@ -272,11 +272,6 @@ namespace Grasshopper.Kernel
             (source as IGH_ParamRecipients)?.Remove(this);
         }
 
-        public void RemoveAllSources()
-        {
-            foreach (var source in _sources.ToList()) RemoveSource(source);
-        }
-
         public override void CreateAttributes()
         {
             m_attributes = new GH_FloatingParamAttributes(this);
@@ -599,8 +594,6 @@ namespace Grasshopper.Kernel
         public GH_ComponentServer() { AddProxy(() => new Parameters.Param_GenericObject()); }
 
         public void AddProxy(Func<IGH_DocumentObject> factory) => _factories[factory().ComponentGuid] = factory;
-
-        public IEnumerable<Guid> ObjectIds => _factories.Keys.ToList();
 
         public IGH_DocumentObject EmitObject(Guid componentGuid)
             => _factories.TryGetValue(componentGuid, out var factory) ? factory() : null;
