@@ -292,7 +292,7 @@ namespace Grasshopper.GUI.Canvas
             var selected = _document?.SelectedObjects();
             if (selected == null || selected.Count == 0) return;
             var archive = new GH_Archive();
-            archive.AppendObject(new GH_ObjectSet(_document, selected), "Clipboard");
+            archive.AppendObject(new GH_ObjectSet(selected), "Clipboard");
             Clipboard.SetText(archive.Serialize_Xml());
         }
 

@@ -279,9 +279,8 @@ namespace Grasshopper.Kernel
     /// <summary>Writes a chosen set of a document's objects as a document of their own.</summary>
     internal sealed class GH_ObjectSet : GH_ISerializable
     {
-        private readonly GH_Document _document;
         private readonly IEnumerable<IGH_DocumentObject> _objects;
-        public GH_ObjectSet(GH_Document document, IEnumerable<IGH_DocumentObject> objects) { _document = document; _objects = objects; }
+        public GH_ObjectSet(IEnumerable<IGH_DocumentObject> objects) { _objects = objects; }
         public bool Write(GH_IWriter writer) => new GH_Document().WriteObjects(writer, _objects);
         public bool Read(GH_IReader reader) => false;
     }
