@@ -111,6 +111,42 @@ namespace Eel.Tests
             Assert.Null(_store.Get(_first));
         }
 
+        /// <summary>The route the painter draws for the first wire.</summary>
+        List<PointF> Route() => WireGraph.Runs(_document, _store, null, WirePainter.Field(_document)).First(r => r.Key == _first).Route;
+
+        [Fact]
+        public void RemovingBreaksRoutesTheWireAgainOnTheNextPaint()
+        {
+            var style = new WireStyle();
+            style.Waypoints.Add(new PointF(150, 10));
+            style.Waypoints.Add(new PointF(250, 10));
+            _store.Set(_first, style);
+            Assert.Contains(new PointF(150, 10), Route());
+
+            Choose("Remove all breaks", _first);
+            Assert.DoesNotContain(new PointF(150, 10), Route());
+        }
+
+        [Fact]
+        public void ControlClickRemovesOnlyTheBreakUnderAHollowDot()
+        {
+            var style = new WireStyle();
+            style.Waypoints.Add(new PointF(150, 40));
+            style.Waypoints.Add(new PointF(150, 110));
+            _store.Set(_first, style);
+            var handles = WireHandles.Build(Route(), style.Waypoints);
+            var remove = typeof(WireEditor).GetMethod("RemoveBreak", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            int undo = _document.UndoServer.UndoCount;
+
+            remove.Invoke(null, new object[] { Host.Editor.Canvas, _document, _store, _first, handles.First(h => h.Kind == WireHandleKind.Insert) });
+            Assert.Equal(2, _store.Get(_first).Waypoints.Count);
+            Assert.Equal(undo, _document.UndoServer.UndoCount);
+
+            remove.Invoke(null, new object[] { Host.Editor.Canvas, _document, _store, _first, handles.Single(h => h.Kind == WireHandleKind.Move && h.Index == 1) });
+            Assert.Equal(new[] { new PointF(150, 40) }, _store.Get(_first).Waypoints);
+            Assert.Equal(undo + 1, _document.UndoServer.UndoCount);
+        }
+
         [Fact]
         public void ResetAllKeepsLockedWires()
         {

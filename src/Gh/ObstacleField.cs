@@ -20,8 +20,8 @@ internal sealed class ObstacleField
     // The laid-out board: every wire's waypoints, keyed by the link.
     private Dictionary<WireKey, List<PointF>> _board;
 
-    // A hash of the document, its boxes and their connections; single routes are
-    // memoised against it.
+    // A hash of the document, its boxes, their connections and the wire styles; single routes
+    // are memoised against it.
     private readonly int _stamp;
 
     // The latest field, reused while its stamp still matches.
@@ -42,6 +42,9 @@ internal sealed class ObstacleField
         // The stamp is a summed hash, so collisions are possible. A collision would reuse a stale
         // field.
         int stamp = doc.DocumentID.GetHashCode();
+        // The styles hold each wire's Straighten flag and breaks, which the board is laid from, so
+        // a stale field would keep serving the routes of the styles before an edit.
+        stamp += DocumentBinder.For(doc).Serialise().GetHashCode();
         foreach (IGH_DocumentObject o in doc.Objects)
         {
             if (o == null || o.Attributes == null) continue;

@@ -105,7 +105,7 @@ namespace Eel.Gh
                 {
                     if (e.Button == MouseButtons.Right) { ShowMenu(canvas, document, store, handle, mouse, e); return; }
 
-                    // Ctrl + left click on a handle takes the break away again.
+                    // Ctrl + left click on a hollow (move) handle takes its break away again.
                     if (Control.ModifierKeys.HasFlag(Keys.Control))
                     {
                         RemoveBreak(canvas, document, store, run.Key, handle);
@@ -179,7 +179,8 @@ namespace Eel.Gh
         {
             var before = store.Get(key)?.Clone();
             var after = before?.Clone();
-            if (after == null || handle.Index < 0 || handle.Index >= after.Waypoints.Count) return;
+            // Only a move handle's Index names a break; an insert handle's is a segment's start.
+            if (after == null || handle.Kind != WireHandleKind.Move || handle.Index < 0 || handle.Index >= after.Waypoints.Count) return;
 
             after.Waypoints.RemoveAt(handle.Index);
             // Anchors are forgotten once the waypoint list is reshaped, since they no longer match
