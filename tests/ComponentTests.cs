@@ -132,6 +132,16 @@ namespace Eel.Tests
         }
 
         [Fact]
+        public void NewGatePassesItsLiveInputWhileAnotherIsUnwired()
+        {
+            var gate = Host.Add(_document, new GateComponent(), 300, 100);
+            gate.Params.Input[0].AddSource(Host.Source(_document, 20, 40, Host.Numbers(1)));
+            gate.Press(0, false);
+            _document.NewSolution(true);
+            Assert.Equal("{0}1", Host.Flat(gate.Params.Output[0].VolatileData));
+        }
+
+        [Fact]
         public void GateKeepsTwoToTenNamedInputs()
         {
             var gate = Host.Add(_document, new GateComponent(), 300, 100);
@@ -307,6 +317,24 @@ namespace Eel.Tests
             Assert.Equal(WirePalette.Swatches[4].Value.ToArgb(), back.Accent.Value.ToArgb());
             Assert.Equal("a", back.Channel);
             Assert.Equal("{0}1 {0}2 {0}3", Host.Flat(back.Params.Output[0].VolatileData));
+        }
+
+        [Fact]
+        public void ReceiverEmptiesWhenItsSendersInputEmpties()
+        {
+            var gate = Host.Add(_document, new GateComponent(), 100, 40);
+            gate.Params.Input[0].AddSource(Host.Source(_document, 20, 40, Host.Numbers(1, 2)));
+            gate.Params.Input[1].AddSource(Host.Source(_document, 20, 100, Host.Numbers(3)));
+            var sender = Host.Add(_document, new EelSender { NickName = "a" }, 200, 40);
+            sender.Params.Input[0].AddSource(gate.Params.Output[0]);
+            var receiver = Host.Add(_document, new EelReceiver(), 400, 40);
+            receiver.Tune("a");
+            var button = Host.Centre(Host.Field<RectangleF[]>(gate.Attributes, "_buttons")[0]);
+
+            gate.Attributes.RespondToMouseDown(Host.Editor.Canvas, Host.Mouse(button));
+            Assert.Equal("{0}1 {0}2", Host.Flat(receiver.Params.Output[0].VolatileData));
+            gate.Attributes.RespondToMouseDown(Host.Editor.Canvas, Host.Mouse(button));
+            Assert.True(receiver.Params.Output[0].VolatileData.IsEmpty);
         }
     }
 }

@@ -400,6 +400,8 @@ namespace Grasshopper.Kernel
         private readonly GH_Component _owner;
         internal GH_InputParamManager(GH_Component owner) { _owner = owner; }
 
+        public IGH_Param this[int index] => _owner.Params.Input[index];
+
         public int AddGenericParameter(string name, string nickname, string description, GH_ParamAccess access)
             => AddParameter(new Parameters.Param_GenericObject(), name, nickname, description, access);
 

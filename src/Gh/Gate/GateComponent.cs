@@ -88,8 +88,9 @@ namespace Eel.Gh.Gate
 
         protected override void RegisterInputParams(GH_InputParamManager manager)
         {
+            // Optional like every added input, so an unwired one does not stop the live ones.
             for (int i = 0; i < Fewest; i++)
-                manager.AddGenericParameter("Input " + (i + 1), "Input " + (i + 1), Help(i), GH_ParamAccess.tree);
+                manager[manager.AddGenericParameter("Input " + (i + 1), "Input " + (i + 1), Help(i), GH_ParamAccess.tree)].Optional = true;
         }
 
         protected override void RegisterOutputParams(GH_OutputParamManager manager)

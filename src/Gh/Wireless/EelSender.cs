@@ -54,6 +54,8 @@ namespace Eel.Gh.Wireless
         protected override void RegisterInputParams(GH_InputParamManager manager)
         {
             manager.AddParameter(new Grasshopper.Kernel.Parameters.Param_GenericObject(), "Data", "D", "Anything to broadcast", GH_ParamAccess.tree);
+            // Optional, so an emptied input still solves and hands its receivers an empty tree.
+            manager[0].Optional = true;
         }
 
         protected override void RegisterOutputParams(GH_OutputParamManager manager)
