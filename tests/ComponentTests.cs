@@ -213,6 +213,27 @@ namespace Eel.Tests
         }
 
         [Fact]
+        public void LegendKnobsFollowUndoAndRowsFollowTheWireStyles()
+        {
+            var legend = Host.Add(_document, new LegendComponent(), 600, 40);
+            var store = DocumentBinder.For(_document);
+            var red = new WireKey(System.Guid.NewGuid(), System.Guid.NewGuid());
+            store.Set(red, new WireStyle { Colour = Color.Red });
+            store.Set(new WireKey(System.Guid.NewGuid(), System.Guid.NewGuid()), new WireStyle { Colour = Color.Blue, Locked = true });
+            Assert.Equal(2, Host.Field<System.Collections.IList>(legend.Attributes, "_rows").Count);
+            store.Remove(red);
+            Assert.Single(Host.Field<System.Collections.IList>(legend.Attributes, "_rows"));
+
+            var labels = Host.Field<RectangleF>(legend.Attributes, "_labelSwitch");
+            legend.Attributes.RespondToMouseDown(Host.Editor.Canvas, Host.Mouse(Host.Centre(labels)));
+            Host.Until(() => Host.Field<float>(legend.Attributes, "_labelsOn") == 1);
+            _document.UndoServer.Undo();
+            Assert.False(legend.ShowLabels);
+            Host.Until(() => Host.Field<float>(legend.Attributes, "_labelsOn") == 0);
+            Assert.Equal(0f, Host.Field<float>(legend.Attributes, "_labelsOn"));
+        }
+
+        [Fact]
         public void LegendWarnsForASecondAndKeepsItsKeyBehindTheLicence()
         {
             var legend = Host.Add(_document, new LegendComponent(), 600, 40);

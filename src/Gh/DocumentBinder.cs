@@ -172,6 +172,12 @@ namespace Eel.Gh
 			{
 				// A failed write-back just means the styling is lost on reload.
 			}
+
+			// A Legend lists the colours in use, so its rows are built again on the next paint.
+			foreach (var legend in doc.Objects.OfType<Legend.LegendComponent>())
+			{
+				legend.Attributes.ExpireLayout();
+			}
 		}
 
 		private static HashSet<Guid> LiveParamIds(GH_Document doc)

@@ -57,6 +57,8 @@ namespace Eel.Gh.Legend
         {
             base.Layout();
             BuildRows();
+            // An undo or redo changes the settings without a click, so the knobs ease to them here too.
+            Animate(Instances.ActiveCanvas);
 
             // Width fits the widest text: 22 covers the swatch and its gap before the text, and
             // the panel is never narrower than EelPanel.Width.
