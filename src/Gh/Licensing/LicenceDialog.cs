@@ -146,7 +146,7 @@ namespace Eel.Gh.Licensing
 
       _keyLabel.Visible = _key.Visible = _actions.Visible = configured && !activated;
       // An empty CheckoutUrl hides the buy button rather than offering a link that goes nowhere.
-      _buy.Visible = configured && !activated && !string.IsNullOrEmpty(CheckoutUrl);
+      _buy.Visible = configured && !activated && !string.IsNullOrEmpty(LicenceConfig.CheckoutUrl);
       _deactivate.Visible = activated;
 
       // Both flags matter: _working covers this dialog's own request, Licence.Busy covers one
@@ -205,12 +205,12 @@ namespace Eel.Gh.Licensing
       {
         // UseShellExecute hands the link to the default browser instead of trying to run it as a
         // program.
-        Process.Start(new ProcessStartInfo(CheckoutUrl) { UseShellExecute = true });
+        Process.Start(new ProcessStartInfo(LicenceConfig.CheckoutUrl) { UseShellExecute = true });
       }
       catch
       {
         // Any failure to launch falls back to showing the address so the user can open it by hand.
-        _message.Text = "Couldn't open a browser. The store is at " + CheckoutUrl;
+        _message.Text = "Couldn't open a browser. The store is at " + LicenceConfig.CheckoutUrl;
       }
     }
 
