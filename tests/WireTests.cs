@@ -92,13 +92,18 @@ namespace Eel.Tests
             Assert.Null(_store.Get(_first));
         }
 
+        /// <summary>Gives the first wire these breaks.</summary>
+        void Breaks(params PointF[] points)
+        {
+            var style = new WireStyle();
+            style.Waypoints.AddRange(points);
+            _store.Set(_first, style);
+        }
+
         [Fact]
         public void RemoveThisBreakTakesTheBreakUnderTheHandle()
         {
-            var style = new WireStyle();
-            style.Waypoints.Add(new PointF(150, 40));
-            style.Waypoints.Add(new PointF(150, 110));
-            _store.Set(_first, style);
+            Breaks(new PointF(150, 40), new PointF(150, 110));
 
             Choose("Remove this break", new WireHandle(WireHandleKind.Move, new PointF(150, 110), 1), _first);
             Assert.Equal(new[] { new PointF(150, 40) }, _store.Get(_first).Waypoints);
@@ -117,10 +122,7 @@ namespace Eel.Tests
         [Fact]
         public void RemovingBreaksRoutesTheWireAgainOnTheNextPaint()
         {
-            var style = new WireStyle();
-            style.Waypoints.Add(new PointF(150, 10));
-            style.Waypoints.Add(new PointF(250, 10));
-            _store.Set(_first, style);
+            Breaks(new PointF(150, 10), new PointF(250, 10));
             Assert.Contains(new PointF(150, 10), Route());
 
             Choose("Remove all breaks", _first);
@@ -130,11 +132,8 @@ namespace Eel.Tests
         [Fact]
         public void ControlClickRemovesOnlyTheBreakUnderAHollowDot()
         {
-            var style = new WireStyle();
-            style.Waypoints.Add(new PointF(150, 40));
-            style.Waypoints.Add(new PointF(150, 110));
-            _store.Set(_first, style);
-            var handles = WireHandles.Build(Route(), style.Waypoints);
+            Breaks(new PointF(150, 40), new PointF(150, 110));
+            var handles = WireHandles.Build(Route(), _store.Get(_first).Waypoints);
             var remove = typeof(WireEditor).GetMethod("RemoveBreak", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
             int undo = _document.UndoServer.UndoCount;
 
