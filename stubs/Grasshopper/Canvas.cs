@@ -119,7 +119,6 @@ namespace Grasshopper.GUI.Canvas
                 var plain = objects.Where(o => !(o is GH_Group)).ToList();
                 CanvasPrePaintWires?.Invoke(this);
                 foreach (var obj in plain) obj.Attributes.PerformLayout();
-                foreach (var input in plain.SelectMany(GH_Document.ParamsOf)) DrawWires(graphics, input);
                 foreach (var obj in plain) obj.Attributes.RenderToCanvas(this, GH_CanvasChannel.Wires);
                 CanvasPostPaintWires?.Invoke(this);
                 foreach (var obj in plain) obj.Attributes.RenderToCanvas(this, GH_CanvasChannel.Objects);
@@ -130,23 +129,6 @@ namespace Grasshopper.GUI.Canvas
             finally
             {
                 Graphics = null;
-            }
-        }
-
-        /// <summary>Grasshopper's own curves into one input, in the skin's colours.</summary>
-        private static void DrawWires(Graphics graphics, IGH_Param input)
-        {
-            if (input.WireDisplay == GH_ParamWireDisplay.hidden || !input.Attributes.HasInputGrip) return;
-            foreach (var source in input.Sources)
-            {
-                var a = source.Attributes.OutputGrip;
-                var b = input.Attributes.InputGrip;
-                bool selected = source.Attributes.GetTopLevel.Selected || input.Attributes.GetTopLevel.Selected;
-                Color colour = selected ? GH_Skin.wire_selected_a : source.VolatileData.IsEmpty ? GH_Skin.wire_empty : GH_Skin.wire_default;
-                if (input.WireDisplay == GH_ParamWireDisplay.faint) colour = Color.FromArgb(colour.A / 4, colour);
-                float reach = Math.Max(20f, Math.Abs(b.X - a.X) * 0.5f);
-                using (var pen = new Pen(colour, 2.5f))
-                    graphics.DrawBezier(pen, a, new PointF(a.X + reach, a.Y), new PointF(b.X - reach, b.Y), b);
             }
         }
 
