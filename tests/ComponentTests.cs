@@ -244,8 +244,13 @@ namespace Eel.Tests
 
             DocumentBinder.For(_document).Set(new WireKey(System.Guid.NewGuid(), System.Guid.NewGuid()), new WireStyle { Colour = Color.Red });
             Assert.True(legend.ShowLegend);
+            var knob = Host.Field<RectangleF>(legend.Attributes, "_legendSwitch");
             using (var picture = Host.Paint())
+            {
                 Assert.Equal(Color.FromArgb(212, 208, 200).ToArgb(), picture.GetPixel(picture.Width - 40, 40).ToArgb());
+                // The capsule keeps its face: the Show key knob is not covered by a plain box.
+                Assert.Equal(Color.White.ToArgb(), picture.GetPixel((int)(knob.Right - knob.Height / 2), (int)Host.Centre(knob).Y).ToArgb());
+            }
         }
 
         [Fact]
@@ -306,6 +311,16 @@ namespace Eel.Tests
             var sender = Host.Add(_document, new EelSender { NickName = "a" }, 200, 40);
             sender.Params.Input[0].AddSource(numbers);
             _document.NewSolution(true);
+
+            // Painted without a licence: the tag keeps its face and Grasshopper's wire into it shows.
+            using (var picture = new Bitmap(Host.Editor.Canvas.Width, Host.Editor.Canvas.Height))
+            {
+                using (var graphics = Graphics.FromImage(picture)) Host.Editor.Canvas.PaintDocument(graphics);
+                var face = Host.Centre(Host.Field<RectangleF>(sender.Attributes, "SwatchBox", typeof(WirelessAttributes)));
+                Assert.Equal(EelTheme.CapsuleEdge.ToArgb(), picture.GetPixel((int)face.X, (int)face.Y).ToArgb());
+                PointF from = numbers.Attributes.OutputGrip, to = sender.Params.Input[0].Attributes.InputGrip;
+                Assert.NotEqual(GH_Skin.canvas_back.ToArgb(), picture.GetPixel((int)((from.X + to.X) / 2), (int)((from.Y + to.Y) / 2)).ToArgb());
+            }
 
             Assert.Equal(new[] { "a" }, WirelessRegistry.Channels(_document));
             receiver.Tune("a");

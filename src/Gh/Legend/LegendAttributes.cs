@@ -123,8 +123,9 @@ namespace Eel.Gh.Legend
         protected override void Render(GH_Canvas canvas, Graphics g, GH_CanvasChannel channel)
         {
             // All legend drawing happens on the Wires channel; other channels get the standard
-            // component drawing.
-            if (channel != GH_CanvasChannel.Wires) { base.Render(canvas, g, channel); return; }
+            // component drawing, but for the Objects channel's box, which would cover it.
+            if (channel != GH_CanvasChannel.Objects) base.Render(canvas, g, channel);
+            if (channel != GH_CanvasChannel.Wires) return;
 
             var previous = g.SmoothingMode;
             g.SmoothingMode = SmoothingMode.AntiAlias;

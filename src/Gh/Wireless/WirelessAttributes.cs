@@ -150,11 +150,16 @@ namespace Eel.Gh.Wireless
 
         protected override void Render(GH_Canvas canvas, Graphics graphics, GH_CanvasChannel channel)
         {
-            // The tag is drawn in the Wires channel so it sits beneath wires; other channels use
-            // the base drawing.
-            if (channel != GH_CanvasChannel.Wires)
+            // The tag is drawn in the Wires channel, after the owner's wires that the base draws
+            // there; the base's component box in the Objects channel would cover it, so that
+            // channel is left out.
+            if (channel != GH_CanvasChannel.Objects)
             {
                 base.Render(canvas, graphics, channel);
+            }
+
+            if (channel != GH_CanvasChannel.Wires)
+            {
                 return;
             }
 
