@@ -152,12 +152,18 @@ namespace Eel.Tests
             Assert.Equal("Input 3", gate.Params.Input[2].NickName);
             Assert.True(gate.Params.Input[2].Optional);
             gate.Params.Input[0].NickName = "mine";
+            gate.Press(0, false);
             while (gate.CanInsertParameter(GH_ParameterSide.Input, gate.Params.Input.Count))
                 gate.Params.RegisterInputParam(gate.CreateParameter(GH_ParameterSide.Input, 0), 0);
             gate.VariableParameterMaintenance();
             Assert.Equal(GateComponent.Most, gate.Params.Input.Count);
             Assert.Equal("Input 1", gate.Params.Input[0].NickName);
-            Assert.Contains(gate.Params.Input, p => p.NickName == "mine");
+            // The live input stays live as inputs come and go above it.
+            int mine = gate.Params.Input.FindIndex(p => p.NickName == "mine");
+            Assert.True(gate.IsLive(mine) && !gate.IsLive(0));
+            Assert.True(gate.DestroyParameter(GH_ParameterSide.Input, 0));
+            gate.Params.UnregisterInputParameter(gate.Params.Input[0]);
+            Assert.True(gate.IsLive(mine - 1) && !gate.IsLive(mine));
 
             _document.UndoServer.Undo();
             Assert.Equal(2, gate.Params.Input.Count);

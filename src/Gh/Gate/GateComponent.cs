@@ -142,10 +142,17 @@ namespace Eel.Gh.Gate
             var p = new Param_GenericObject();
             p.Access = GH_ParamAccess.tree;
             p.Optional = true;  // an empty input must not dirty the solution
+            // The inputs from index on move down one, and their bits with them.
+            if (index < Params.Input.Count) _live = (_live & ((1 << index) - 1)) | ((_live >> index) << (index + 1));
             return p;
         }
 
-        public bool DestroyParameter(GH_ParameterSide side, int index) { return true; }
+        public bool DestroyParameter(GH_ParameterSide side, int index)
+        {
+            // The inputs after index move up one, and their bits with them.
+            _live = (_live & ((1 << index) - 1)) | ((_live >> (index + 1)) << index);
+            return true;
+        }
 
         /// <summary>
         /// Empty or whitespace names count as generated and are renamed.
