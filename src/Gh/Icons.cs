@@ -27,7 +27,9 @@ internal static class Icons
 
     private static Bitmap Load(string name)
     {
-        using var stream = Assembly.GetExecutingAssembly()
+        // Not disposed: GDI+ reads a bitmap's stream for as long as the bitmap lives, and these
+        // live as long as the plug-in.
+        var stream = Assembly.GetExecutingAssembly()
             .GetManifestResourceStream("Eel.Resources." + name + ".png");
         // A missing resource yields null rather than throwing; Large then falls back to Mark.
         return stream == null ? null : new Bitmap(stream);
