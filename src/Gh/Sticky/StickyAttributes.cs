@@ -231,6 +231,8 @@ namespace Eel.Gh.Sticky
                 MinimizeBox = false,
                 MaximizeBox = false,
             })
+            // Disposing the box leaves its font alone, so the font has its own using.
+            using (var font = new Font("Segoe UI", 9f))
             using (var box = new TextBox
             {
                 Multiline = true,
@@ -238,7 +240,7 @@ namespace Eel.Gh.Sticky
                 AcceptsReturn = true,
                 Dock = DockStyle.Fill,
                 Text = _note.Text,
-                Font = new Font("Segoe UI", 9f),
+                Font = font,
             })
             using (var ok = new Button { Text = "OK", Dock = DockStyle.Right, DialogResult = DialogResult.OK, Width = 90 })
             using (var cancel = new Button { Text = "Cancel", Dock = DockStyle.Right, DialogResult = DialogResult.Cancel, Width = 90 })

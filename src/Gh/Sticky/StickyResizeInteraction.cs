@@ -76,7 +76,7 @@ namespace Eel.Gh.Sticky
             _note.NoteHeight = _startHeight + (at.Y - _origin.Y);
             // The layout is expired so Bounds picks up the new size on the next paint.
             _note.Attributes.ExpireLayout();
-            _changed = true;
+            _changed = _note.NoteWidth != _startWidth || _note.NoteHeight != _startHeight;
         }
     }
 }
