@@ -99,6 +99,7 @@ namespace Eel.Gh
             var resetAll = new WinForms.ToolStripMenuItem("Reset all wires in this document") { Enabled = store.Count > 0 };
             resetAll.Click += (s, e) => ResetAll(canvas, document, store);
             menu.Items.Add(resetAll);
+            WirePalette.DisposeOnClose(menu);
             menu.Show(screenLocation);
         }
 

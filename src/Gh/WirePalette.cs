@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Drawing;
+using System.Windows.Forms;
 
 namespace Eel.Gh
 {
@@ -40,6 +41,19 @@ namespace Eel.Gh
                 graphics.DrawRectangle(rim, 1, 1, size - 3, size - 3);
             }
             return bitmap;
+        }
+
+        /// <summary>
+        /// Frees a shown menu, and the swatch images on its items, once it has closed: a message
+        /// later, since a clicked item's own handling is still running when its menu closes.
+        /// </summary>
+        public static void DisposeOnClose(ToolStripDropDown menu)
+        {
+            menu.Closed += (s, e) => menu.BeginInvoke((System.Action)(() =>
+            {
+                foreach (ToolStripItem item in menu.Items) item.Image?.Dispose();
+                menu.Dispose();
+            }));
         }
 
         private static KeyValuePair<string, Color> Named(string name, int r, int g, int b)

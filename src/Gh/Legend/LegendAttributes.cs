@@ -265,6 +265,7 @@ namespace Eel.Gh.Legend
                 };
                 menu.Items.Add(item);
             }
+            WirePalette.DisposeOnClose(menu);
             menu.Show(canvas, canvas.PointToClient(Control.MousePosition));
         }
 
@@ -284,6 +285,7 @@ namespace Eel.Gh.Legend
                 canvas.Invalidate();
                 menu.Close();
             };
+            WirePalette.DisposeOnClose(menu);
             menu.Show(canvas, canvas.PointToClient(Control.MousePosition));
         }
 

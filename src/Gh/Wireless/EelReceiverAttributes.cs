@@ -124,6 +124,7 @@ namespace Eel.Gh.Wireless
 
             // Closing the menu for any reason starts the arrow easing back to closed.
             menu.Closed += (s, a) => Animate(canvas, false);
+            WirePalette.DisposeOnClose(menu);
 
             Animate(canvas, true);
             menu.Show(canvas, canvas.PointToClient(Control.MousePosition));

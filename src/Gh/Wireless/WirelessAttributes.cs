@@ -323,6 +323,7 @@ namespace Eel.Gh.Wireless
             reset.Click += (s, a) => Apply(accented, null);
             menu.Items.Add(reset);
 
+            WirePalette.DisposeOnClose(menu);
             menu.Show(canvas, canvas.PointToClient(Control.MousePosition));
         }
 
