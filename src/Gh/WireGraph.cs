@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Drawing;
@@ -23,7 +24,7 @@ namespace Eel.Gh
                 // A component offers its inputs; a free-floating parameter is its own single
                 // input. Anything else has no wires ending on it and is skipped.
                 IEnumerable<IGH_Param> inputs = (docObj as IGH_Component)?.Params.Input
-                    ?? ((docObj as IGH_Param) is IGH_Param p ? (IEnumerable<IGH_Param>)new[] { p } : null);
+                    ?? (docObj is IGH_Param p ? (IEnumerable<IGH_Param>)new[] { p } : null);
                 if (inputs == null) continue;
                 foreach (IGH_Param input in inputs)
                 {
@@ -94,12 +95,12 @@ namespace Eel.Gh
         /// </summary>
         static RectangleF Bounds(PointF a, PointF b, List<PointF> breaks, bool detours)
         {
-            float left = System.Math.Min(a.X, b.X), right = System.Math.Max(a.X, b.X);
-            float top = System.Math.Min(a.Y, b.Y), bottom = System.Math.Max(a.Y, b.Y);
+            float left = Math.Min(a.X, b.X), right = Math.Max(a.X, b.X);
+            float top = Math.Min(a.Y, b.Y), bottom = Math.Max(a.Y, b.Y);
             if (breaks != null) foreach (PointF h in breaks)
             {
-                left = System.Math.Min(left, h.X); right = System.Math.Max(right, h.X);
-                top = System.Math.Min(top, h.Y); bottom = System.Math.Max(bottom, h.Y);
+                left = Math.Min(left, h.X); right = Math.Max(right, h.X);
+                top = Math.Min(top, h.Y); bottom = Math.Max(bottom, h.Y);
             }
             float clearance = detours ? 160f : 12f;
             return RectangleF.FromLTRB(left - clearance, top - clearance, right + clearance, bottom + clearance);
@@ -158,17 +159,17 @@ namespace Eel.Gh
     internal static class WireIsolation
     {
         /// <summary>Set while isolating; null when every wire is shown again.</summary>
-        public static System.Nullable<System.Drawing.Color> Colour { get; private set; }
+        public static Color? Colour { get; private set; }
 
         /// <summary>
         /// True exactly while a colour is set.
         /// </summary>
         public static bool Active => Colour.HasValue;
 
-        public static void Isolate(System.Drawing.Color colour)
+        public static void Isolate(Color colour)
         {
             Colour = colour;
-            (Grasshopper.Instances.ActiveCanvas as System.Windows.Forms.Control)?.Invalidate();
+            Grasshopper.Instances.ActiveCanvas?.Invalidate();
         }
 
         public static void Clear()
@@ -176,34 +177,34 @@ namespace Eel.Gh
             // Clearing when nothing is isolated does nothing and leaves the canvas alone.
             if (Colour == null) return;
             Colour = null;
-            (Grasshopper.Instances.ActiveCanvas as System.Windows.Forms.Control)?.Invalidate();
+            Grasshopper.Instances.ActiveCanvas?.Invalidate();
         }
 
         /// <summary>
         /// Whether a wire is the one to keep. The colour is the one that is drawn: the
         /// wire's own, otherwise the one assigned.
         /// </summary>
-        public static bool Matches(WireStyle style, System.Nullable<System.Drawing.Color> assigned = null)
+        public static bool Matches(WireStyle style, Color? assigned = null)
         {
             // With no isolation every wire matches.
             if (Colour == null) return true;
-            System.Nullable<System.Drawing.Color> drawn = style?.Colour ?? assigned;
+            Color? drawn = style?.Colour ?? assigned;
             // Colours are compared by ARGB value, so a named colour and the same colour built from
             // numbers count as one. A wire with no drawn colour never matches.
             return drawn.HasValue && drawn.Value.ToArgb() == Colour.Value.ToArgb();
         }
 
         /// <summary>The components the kept wires join, which are the only ones to keep lit.</summary>
-        public static HashSet<System.Guid> LitObjects(Grasshopper.Kernel.GH_Document document, Eel.Core.WireStore store)
+        public static HashSet<Guid> LitObjects(GH_Document document, WireStore store)
         {
-            var lit = new HashSet<System.Guid>();
+            var lit = new HashSet<Guid>();
             // Empty when nothing is isolated: nothing is lit, and nothing needs to be.
             if (document == null || Colour == null) return lit;
             foreach (WireRun run in WireGraph.Runs(document, store))
             {
                 // Uses the same drawn-colour rule as the menu, so the lit components agree with
                 // the wires left visible.
-                if (!Matches(run.Style, Eel.Gh.Legend.WireLabels.AutoColourFor(Eel.Gh.Legend.LegendComponent.In(document), run))) continue;
+                if (!Matches(run.Style, Legend.WireLabels.AutoColourFor(Legend.LegendComponent.In(document), run))) continue;
                 // Both ends' top-level owners stay lit, so a parameter inside a component lights
                 // the whole component.
                 Add(lit, run.Source);
@@ -213,16 +214,16 @@ namespace Eel.Gh
         }
 
         /// <summary>Whether an object is Eel's own furniture, which must never be dimmed away.</summary>
-        public static bool IsChrome(Grasshopper.Kernel.IGH_DocumentObject obj)
-            => obj is EelSettings || obj is Eel.Gh.Legend.LegendComponent || obj is Eel.Gh.Sticky.StickyComponent;
+        public static bool IsChrome(IGH_DocumentObject obj)
+            => obj is EelSettings || obj is Legend.LegendComponent || obj is Sticky.StickyComponent;
 
-        static void Add(HashSet<System.Guid> lit, Grasshopper.Kernel.IGH_Param param)
+        static void Add(HashSet<Guid> lit, IGH_Param param)
         {
             try
             {
                 // Errors reading a parameter's owner are swallowed, and that parameter simply adds
                 // nothing.
-                if (param?.Attributes?.GetTopLevel?.DocObject is Grasshopper.Kernel.IGH_DocumentObject owner)
+                if (param?.Attributes?.GetTopLevel?.DocObject is IGH_DocumentObject owner)
                     lit.Add(owner.InstanceGuid);
             }
             catch { }

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using Eel.Core;
+using Eel.Gh.Legend;
 using Grasshopper.GUI.Canvas;
 using Grasshopper.Kernel;
 using WinForms = System.Windows.Forms;
@@ -71,7 +72,7 @@ namespace Eel.Gh
             // Every wire not already straight is the one to turn straight: straightening a
             // selection that is half-and-half should not be a toggle that needs two clicks.
             bool makeStraight = !styles.All(s => s?.Direct == true);
-            straight.Click += (s, e) => Edit(canvas, document, store, keys, style => style.Direct= makeStraight);
+            straight.Click += (s, e) => Edit(canvas, document, store, keys, style => style.Direct = makeStraight);
             menu.Items.Add(straight);
             menu.Items.Add(new WinForms.ToolStripSeparator());
             // Checked only for one wire that has no colour of its own, including one with no
@@ -111,13 +112,13 @@ namespace Eel.Gh
             // A view switch only: nothing in it belongs on the document's undo record.
             var chosen = new HashSet<WireKey>(keys);
             // The legend is looked up once and reused for every chosen wire.
-            var legend = Eel.Gh.Legend.LegendComponent.In(document);
+            var legend = LegendComponent.In(document);
             var colours = new List<int>();
             foreach (WireRun run in WireGraph.Runs(document, store))
             {
                 if (!chosen.Contains(run.Key)) continue;
                 // What is drawn: the wire's own colour, otherwise the legend's.
-                System.Nullable<System.Drawing.Color> colour = run.Style?.Colour ?? Eel.Gh.Legend.WireLabels.AutoColourFor(legend, run);
+                Color? colour = run.Style?.Colour ?? WireLabels.AutoColourFor(legend, run);
                 // Colours are kept as ARGB integers, so equal colours from different sources count
                 // once.
                 if (colour.HasValue && !colours.Contains(colour.Value.ToArgb())) colours.Add(colour.Value.ToArgb());
@@ -126,7 +127,7 @@ namespace Eel.Gh
             // Isolation needs exactly one drawn colour across the chosen wires.
             if (colours.Count == 1)
             {
-                var colour = System.Drawing.Color.FromArgb(colours[0]);
+                var colour = Color.FromArgb(colours[0]);
                 var item = new WinForms.ToolStripMenuItem("Isolate this colour", WirePalette.Swatch(colour, 16));
                 item.Click += (s, e) => WireIsolation.Isolate(colour);
                 menu.Items.Add(item);
@@ -157,7 +158,7 @@ namespace Eel.Gh
             {
                 // Locked wires are the one thing the reset does not take.
                 var locked = store.Entries.Where(entry => entry.Value?.Locked == true)
-                    .Select(entry => new System.Collections.Generic.KeyValuePair<WireKey, WireStyle>(entry.Key, entry.Value.Clone())).ToList();
+                    .Select(entry => new KeyValuePair<WireKey, WireStyle>(entry.Key, entry.Value.Clone())).ToList();
                 store.Clear();
                 foreach (var pair in locked) store.Set(pair.Key, pair.Value);
             });
@@ -202,7 +203,7 @@ namespace Eel.Gh
             // An edit that changed nothing adds no undo record and no repaint.
             if (before == after) return;
             document?.UndoServer?.PushUndoRecord("Eel wire style", new WireStoreUndoAction(before, after));
-            (canvas as WinForms.Control)?.Invalidate();
+            canvas?.Invalidate();
         }
     }
 }
