@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using Eel.Core;
@@ -186,18 +187,14 @@ namespace Eel.Gh
 			var cuts = WireRoom.Plan(field.Laid, field.Boxes);
 			if (cuts.Count == 0)
 			{
-				var doc0 = Instances.DocumentEditor;
-				if (doc0 != null)
-				{
-					doc0.SetStatusBarEvent(new GH_RuntimeMessage(
-						"Every channel already has room for its wires",
-						GH_RuntimeMessageLevel.Blank));
-				}
+				Instances.DocumentEditor?.SetStatusBarEvent(new GH_RuntimeMessage(
+					"Every channel already has room for its wires",
+					GH_RuntimeMessageLevel.Blank));
 				return;
 			}
 
-			var moved = new System.Collections.Generic.List<IGH_DocumentObject>();
-			var shifts = new System.Collections.Generic.List<float>();
+			var moved = new List<IGH_DocumentObject>();
+			var shifts = new List<float>();
 
 			foreach (IGH_DocumentObject obj in document.Objects)
 			{
@@ -245,10 +242,10 @@ namespace Eel.Gh
 				canvas.Invalidate();
 			}
 
-			var doc = Instances.DocumentEditor;
-			if (doc != null)
+			var editor = Instances.DocumentEditor;
+			if (editor != null)
 			{
-				doc.SetStatusBarEvent(new GH_RuntimeMessage(
+				editor.SetStatusBarEvent(new GH_RuntimeMessage(
 					"Widened " + cuts.Count + " channel(s), moving " + moved.Count + " object(s)",
 					GH_RuntimeMessageLevel.Blank));
 			}
@@ -369,7 +366,7 @@ namespace Eel.Gh
 				var sb = new System.Text.StringBuilder();
 				sb.AppendLine("Eel wire spacing report");
 				sb.AppendLine("wires: " + laid.Count
-					+ ", minimum gap: " + 14f
+					+ ", minimum gap: " + WireSpacing.MinGap
 					+ ", straight: " + WirePainter.Enabled
 					+ ", avoid: " + WirePainter.AvoidComponents);
 
