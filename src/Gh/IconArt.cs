@@ -133,19 +133,19 @@ internal static class IconArt
         {
             // The fold takes 5.6 units off the upper-right corner. The outline stops at both ends
             // of the cut, and the crease is drawn separately below.
-            float left = 3.6f * s, top = 3.6f * s, right = 20.4f * s, bottom = 20.4f * s, fold_depth = 5.6f * s;
+            float left = 3.6f * s, top = 3.6f * s, right = 20.4f * s, bottom = 20.4f * s, foldDepth = 5.6f * s;
             var outline = new GraphicsPath();
             outline.AddLines(new[]
             {
-                new PointF(right - fold_depth, top), new PointF(left, top), new PointF(left, bottom),
-                new PointF(right, bottom), new PointF(right, top + fold_depth),
+                new PointF(right - foldDepth, top), new PointF(left, top), new PointF(left, bottom),
+                new PointF(right, bottom), new PointF(right, top + foldDepth),
             });
             graphics.DrawPath(paper, outline);
             outline.Dispose();
             graphics.DrawLines(fold, new[]
             {
-                new PointF(right - fold_depth, top), new PointF(right - fold_depth, top + fold_depth),
-                new PointF(right, top + fold_depth),
+                new PointF(right - foldDepth, top), new PointF(right - foldDepth, top + foldDepth),
+                new PointF(right, top + foldDepth),
             });
             // Two lines of text, the second shorter.
             graphics.DrawLine(ink, left + 3.2f * s, 11.4f * s, right - 3.2f * s, 11.4f * s);

@@ -27,7 +27,7 @@ namespace Eel.Gh.Gate
                 g.SmoothingMode = SmoothingMode.AntiAlias;
                 g.Clear(Color.Transparent);
 
-                float out_x = 12.4f * u, out_y = 12f * u;
+                float outX = 12.4f * u, outY = 12f * u;
 
                 using (var ink = new Pen(EelTheme.Ink, 1.9f * u) { StartCap = LineCap.Round, EndCap = LineCap.Round })
                 using (var accent = new Pen(EelTheme.Accent, 2.4f * u) { StartCap = LineCap.Round, EndCap = LineCap.Round })
@@ -35,8 +35,8 @@ namespace Eel.Gh.Gate
                 {
                     // Both accent strokes start at the same point, so they join into one bent
                     // wire.
-                    g.DrawLine(accent, out_x, out_y, 21.5f * u, out_y);
-                    g.DrawLine(accent, out_x, out_y, 3.4f * u, 4.6f * u);
+                    g.DrawLine(accent, outX, outY, 21.5f * u, outY);
+                    g.DrawLine(accent, outX, outY, 3.4f * u, 4.6f * u);
                     g.DrawLine(ink, 11.2f * u, 14.2f * u, 3.4f * u, 19.4f * u);
 
                     // A dot capping the upper-left end of the accent wire.
