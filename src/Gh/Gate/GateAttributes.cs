@@ -29,7 +29,7 @@ namespace Eel.Gh.Gate
             base.Layout();
 
             Rectangle rectangular = GH_Convert.ToRectangle(Bounds);
-            var inputs = base.Owner.Params.Input;
+            var inputs = Owner.Params.Input;
 
             // Buttons start one Gap right of the widest input field.
             float border = rectangular.Left;
@@ -61,14 +61,13 @@ namespace Eel.Gh.Gate
             float gateMid = rectangular.Top + rectangular.Height * 0.5f;
             float left = border + Size + Gap;
             float right = rectangular.Right;
-            foreach (IGH_Param p in base.Owner.Params.Output)
+            foreach (IGH_Param p in Owner.Params.Output)
                 if (p.Attributes != null) right = System.Math.Min(right, p.Attributes.Bounds.Left);
             right -= Gap;
             // When buttons and outputs leave no room, the icon sits just right of the buttons.
             float iconAt = right > left ? (left + right) * 0.5f : left + IconHalf;
-            // 26 is twice IconHalf, so the icon is centred on iconAt and on the component's
-            // middle.
-            _icon = new RectangleF(iconAt - IconHalf, gateMid - IconHalf, 26f, 26f);
+            // The icon is centred on iconAt and on the component's middle.
+            _icon = new RectangleF(iconAt - IconHalf, gateMid - IconHalf, IconHalf * 2, IconHalf * 2);
         }
 
         protected override void RenderExtras(GH_Canvas canvas, Graphics graphics)
@@ -80,7 +79,7 @@ namespace Eel.Gh.Gate
             graphics.SmoothingMode = SmoothingMode.AntiAlias;
             try
             {
-                Bitmap icon = base.Owner.Icon_24x24;
+                Bitmap icon = Owner.Icon_24x24;
                 if (icon != null && _icon.Width > 0)
                     graphics.DrawImage(icon, _icon.X, _icon.Y, _icon.Width, _icon.Height);
 
@@ -114,10 +113,10 @@ namespace Eel.Gh.Gate
                 if (!live) return;
 
                 // The sheen, inset so it never crosses the rim.
-                using (var path2 = EelTheme.Rounded(
+                using (var sheen = EelTheme.Rounded(
                     new RectangleF(box.X + 3, box.Y + 2.5f, box.Width - 6, box.Height * 0.34f), 2))
                 using (var high = new SolidBrush(Color.FromArgb(90, 255, 255, 255)))
-                    graphics.FillPath(high, path2);
+                    graphics.FillPath(high, sheen);
             }
         }
 

@@ -101,7 +101,7 @@ namespace Eel.Gh.Gate
                 GH_ParamAccess.tree);
         }
 
-        static string Help(int index) { return $"Live when button {index + 1} is pressed. Anything may be connected; it passes " + "through with its tree exactly as it arrived."; }
+        static string Help(int index) { return $"Live when button {index + 1} is pressed. Anything may be connected; it passes through with its tree exactly as it arrived."; }
 
         protected override void SolveInstance(IGH_DataAccess access)
         {
