@@ -25,7 +25,7 @@ namespace Eel.Gh
         /// it was picked or assigned. That colour is not changed, so it shows
         /// again once the fault is gone.
         /// </summary>
-        public static Brush Fill(WireRun run, PointF a, PointF b, System.Drawing.Color? assigned)
+        public static Brush Fill(WireRun run, PointF a, PointF b, Color? assigned)
         {
             // Faults are checked before anything else, so an erroring or warning source paints
             // solid red or amber even when one or both ends are selected.
@@ -67,8 +67,8 @@ namespace Eel.Gh
             // Where the grips are is not where the wire BEGINS. A route can
             // reach beyond its ends, so the gradient is stretched to span the
             // wire as it is drawn. Only ever taken outwards.
-            float from_ = 0f;
-            float to_ = 1f;
+            float lowest = 0f;
+            float highest = 1f;
             if (route != null && span > 1f)
             {
                 foreach (var point in route)
@@ -76,30 +76,30 @@ namespace Eel.Gh
                     // Projects each route point onto the a-to-b axis as a fraction of its length:
                     // 0 at a, 1 at b, negative behind a and above 1 beyond b.
                     var along = ((point.X - a.X) * axis.X + (point.Y - a.Y) * axis.Y) / span;
-                    if (along < from_) from_ = along;
-                    if (along > to_) to_ = along;
+                    if (along < lowest) lowest = along;
+                    if (along > highest) highest = along;
                 }
             }
 
-            var reach = to_ - from_;
+            var reach = highest - lowest;
             // A reach barely above 1 means no route point lies outside the grips, so the gradient
             // can run grip to grip.
             if (reach <= 1.0001f) return new LinearGradientBrush(a, b, from, to);
 
-            // With a from a (0,0) to (10,0) and a route reaching x = -5 and x = 20, from_ is -0.5
-            // and to_ is 2, so the brush runs from (-5,0) to (20,0).
-            var start = new PointF(a.X + axis.X * from_, a.Y + axis.Y * from_);
-            var end = new PointF(a.X + axis.X * to_, a.Y + axis.Y * to_);
+            // With a at (0,0), b at (10,0) and a route reaching x = -5 and x = 20, lowest is -0.5
+            // and highest is 2, so the brush runs from (-5,0) to (20,0).
+            var start = new PointF(a.X + axis.X * lowest, a.Y + axis.Y * lowest);
+            var end = new PointF(a.X + axis.X * highest, a.Y + axis.Y * highest);
 
             // Where the grips fall INSIDE the wire the gradient has to be
             // PIECEWISE, or the selected colour bleeds past a grip and onto
             // the far part of the wire. Four stops hold each colour across the
             // length beyond its own grip; where a grip sits at the end of the
             // span a plain two colour gradient is used.
-            var t1 = (0 - from_) / reach;
+            var t1 = (0 - lowest) / reach;
             // Continuing that example, reach is 2.5, so the grips sit at t1 = 0.2 and t2 = 0.6
             // along the stretched brush.
-            var t2 = (1 - from_) / reach;
+            var t2 = (1 - lowest) / reach;
             // ColorBlend positions have to rise strictly from 0 to 1, so grips sitting on or next
             // to the ends, or on each other, use the plain two-colour brush instead.
             if (t1 <= 0.0001f || t2 >= 0.9999f || t2 - t1 <= 0.0001f)
