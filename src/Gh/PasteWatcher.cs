@@ -59,7 +59,7 @@ internal static class PasteWatcher
 
             // The state before remapping is captured so that the undo record can restore it
             // exactly.
-            string beforeXml = store.Serialise();
+            string before = store.Serialise();
 
             int carried = 0;
             // Every open store is searched, because the copy may have come from another document.
@@ -74,7 +74,7 @@ internal static class PasteWatcher
             // Exactly one undo record covers all carried styles. When nothing was carried, no
             // record is pushed.
             document.UndoServer?.PushUndoRecord("Eel paste wire styles",
-                new WireStoreUndoAction(beforeXml, store.Serialise()));
+                new WireStoreUndoAction(before, store.Serialise()));
             Grasshopper.Instances.ActiveCanvas?.Invalidate();
         }
         catch
@@ -154,10 +154,10 @@ internal static class PasteWatcher
     /// <summary>Pairs a component's inputs and outputs with its clone's, or a lone parameter with its clone.</summary>
     private static void MapParameters(IGH_DocumentObject from, IGH_DocumentObject to, IDictionary<Guid, Guid> map)
     {
-        if (from is IGH_Component fromGroup && to is IGH_Component toGroup)
+        if (from is IGH_Component fromComponent && to is IGH_Component toComponent)
         {
-            Pair(fromGroup.Params.Input, toGroup.Params.Input, map);
-            Pair(fromGroup.Params.Output, toGroup.Params.Output, map);
+            Pair(fromComponent.Params.Input, toComponent.Params.Input, map);
+            Pair(fromComponent.Params.Output, toComponent.Params.Output, map);
             return;
         }
         if (from is IGH_Param fromParam && to is IGH_Param toParam)
