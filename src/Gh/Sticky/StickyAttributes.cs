@@ -62,7 +62,7 @@ namespace Eel.Gh.Sticky
         /// </summary>
         private Color Edge => EelTheme.Blend(_note.Colour, Color.White, 0.25f);
 
-        protected override void Render(GH_Canvas canvas, System.Drawing.Graphics graphics, GH_CanvasChannel channel)
+        protected override void Render(GH_Canvas canvas, Graphics graphics, GH_CanvasChannel channel)
         {
             // Only the objects pass draws the note; every other channel keeps the base behaviour.
             if (channel != GH_CanvasChannel.Objects)
@@ -100,14 +100,13 @@ namespace Eel.Gh.Sticky
             bounds.Inflate(-0.9f, -0.9f);
 
             // The sheet outline, with the top-right corner cut off for the fold.
-            float fold = Fold;
             // This is five corners rather than four: the top-right corner is replaced by a
             // diagonal that reaches Fold units along each edge.
             using (var sheet = EelTheme.RoundedPolygon(new[]
             {
                 new PointF(bounds.Left, bounds.Top),
-                new PointF(bounds.Right - fold, bounds.Top),
-                new PointF(bounds.Right, bounds.Top + fold),
+                new PointF(bounds.Right - Fold, bounds.Top),
+                new PointF(bounds.Right, bounds.Top + Fold),
                 new PointF(bounds.Right, bounds.Bottom),
                 new PointF(bounds.Left, bounds.Bottom),
             }, 3f))
@@ -133,9 +132,9 @@ namespace Eel.Gh.Sticky
                 // peeled up rather than a cut-off.
                 using (var foldPath = EelTheme.RoundedPolygon(new[]
                 {
-                    new PointF(bounds.Right - fold, bounds.Top),
-                    new PointF(bounds.Right, bounds.Top + fold),
-                    new PointF(bounds.Right - fold, bounds.Top + fold),
+                    new PointF(bounds.Right - Fold, bounds.Top),
+                    new PointF(bounds.Right, bounds.Top + Fold),
+                    new PointF(bounds.Right - Fold, bounds.Top + Fold),
                 }, 2f))
                 using (var foldFill = new SolidBrush(EelTheme.Blend(Paper, _note.Colour, 0.35f)))
                 using (var foldLine = new Pen(Edge, 1.1f) { LineJoin = LineJoin.Round })
@@ -271,6 +270,6 @@ namespace Eel.Gh.Sticky
         /// <summary>
         /// The whole rectangle is pickable, including the folded corner.
         /// </summary>
-        public override bool IsPickRegion(System.Drawing.PointF point) => Bounds.Contains(point);
+        public override bool IsPickRegion(PointF point) => Bounds.Contains(point);
     }
 }
