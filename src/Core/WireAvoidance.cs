@@ -21,7 +21,6 @@ namespace Eel.Core
             return Route(source, target, obstacles, null);
         }
 
-        #pragma warning disable 618
         public static List<PointF> Route(PointF source, PointF target, IReadOnlyList<RectangleF> obstacles, ILaneCost crowd)
         {
             // The plain route is the fallback whenever the search is skipped, fails or gives a
@@ -37,7 +36,6 @@ namespace Eel.Core
             if (crowd == null && IsClear(flat, near)) return flat;
             return Search(source, target, near, crowd) ?? flat;
         }
-        #pragma warning restore 618
 
         /// <summary>
         /// Keeps boxes within Reach of the span between the ends, skipping boxes that hold either
@@ -99,14 +97,14 @@ namespace Eel.Core
             if (xs.Count * ys.Count > MaxNodes) return null;
 
             int wide = ys.Count;
-            int from = xs.IndexOf(start.X), fromY = ys.IndexOf(start.Y);
-            int to = xs.IndexOf(end.X), toY = ys.IndexOf(end.Y);
+            int fromX = xs.IndexOf(start.X), fromY = ys.IndexOf(start.Y);
+            int toX = xs.IndexOf(end.X), toY = ys.IndexOf(end.Y);
             // The ends are always added to the lane sets, so a miss here means a float mismatch
             // after snapping.
-            if (from < 0 || fromY < 0 || to < 0 || toY < 0) return null;
+            if (fromX < 0 || fromY < 0 || toX < 0 || toY < 0) return null;
 
-            int startNode = from * wide + fromY;
-            int endNode = to * wide + toY;
+            int startNode = fromX * wide + fromY;
+            int endNode = toX * wide + toY;
             float middle = (a.X + b.X) * 0.5f;
 
             bool[] openH = Open(xs, ys, boxes, horizontal: true);
@@ -115,8 +113,8 @@ namespace Eel.Core
             int nodes = xs.Count * wide * 4;
             int goal = nodes;
             var cost = new float[nodes + 1];
-            var from2 = new int[nodes + 1];
-            for (int i = 0; i <= nodes; i++) { cost[i] = float.MaxValue; from2[i] = -1; }
+            var previous = new int[nodes + 1];
+            for (int i = 0; i <= nodes; i++) { cost[i] = float.MaxValue; previous[i] = -1; }
 
             var heap = new Heap();
             int seed = startNode * 4;
@@ -127,7 +125,7 @@ namespace Eel.Core
             while (heap.Count > 0)
             {
                 int state = heap.Pop();
-                if (state == goal) { found = from2[goal]; break; }
+                if (state == goal) { found = previous[goal]; break; }
 
                 int node = state >> 2;
                 int heading = state & 3;
@@ -140,7 +138,7 @@ namespace Eel.Core
                     if (arrived < cost[goal])
                     {
                         cost[goal] = arrived;
-                        from2[goal] = state;
+                        previous[goal] = state;
                         heap.Push(goal, arrived);
                     }
                 }
@@ -178,14 +176,14 @@ namespace Eel.Core
                         if (crowd != null) crowded = crowd.Extra(true, xs[ix], Math.Min(ys[iy], ys[ny]), Math.Max(ys[iy], ys[ny]));
                     }
 
-                    int arrived2 = (nx * wide + ny) * 4 + move;
+                    int reached = (nx * wide + ny) * 4 + move;
                     float next = cost[state] + extra + bend + crowded + (move == heading ? 0f : TurnCost);
                     // Strict comparison drops equal-cost paths, so the first path found keeps the
                     // state.
-                    if (next >= cost[arrived2]) continue;
-                    cost[arrived2] = next;
-                    from2[arrived2] = state;
-                    heap.Push(arrived2, next + Estimate(xs, ys, wide, nx * wide + ny, end));
+                    if (next >= cost[reached]) continue;
+                    cost[reached] = next;
+                    previous[reached] = state;
+                    heap.Push(reached, next + Estimate(xs, ys, wide, nx * wide + ny, end));
                 }
             }
 
@@ -193,7 +191,7 @@ namespace Eel.Core
 
             var route = new List<PointF>();
             // The chain ends at the seed, whose predecessor stays -1.
-            for (int state = found; state >= 0; state = from2[state])
+            for (int state = found; state >= 0; state = previous[state])
                 route.Add(new PointF(xs[(state >> 2) / wide], ys[(state >> 2) % wide]));
             route.Reverse();
             route.Insert(0, a);
