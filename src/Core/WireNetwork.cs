@@ -22,7 +22,7 @@ namespace Eel.Core
     /// wires with breaks are never given back.
     /// 
     /// Cost rather than count. Walking back over your own lane costs nothing -
-    /// it is what the last inch of a lane is for - and only the run beyond the
+    /// it is what the last stretch of a lane is for - and only the run beyond the
     /// nearest is worth leaving it for.
     /// </summary>
     public sealed class WireNetwork : ILaneCost
@@ -235,10 +235,10 @@ namespace Eel.Core
         // ------------------------------------------------------------------
 
         /// <summary>
-        /// How many feet of the candidate fall along a lane that is already
+        /// How many units of the candidate fall along a lane that is already
         /// taken, at a cost that grows with what it shares.
         /// 
-        /// Feet, not a count: a lane that has been shared for a hundred feet is
+        /// Length, not a count: a lane that has been shared for a hundred units is
         /// worth more to leave than one that meets another wire for ten.
         /// </summary>
         float ILaneCost.Extra(bool vertical, float at, float from, float to)
@@ -304,10 +304,10 @@ namespace Eel.Core
         }
 
         /// <summary>
-        /// How badly wire wire's route is shared, in feet: what Extra would say
-        /// it has to pay for, with it allowed to company with itself.
+        /// How badly the wire's route is shared, in units: what Extra would say
+        /// it has to pay for, with it allowed to run along itself.
         /// 
-        /// Own lane, feet for feet. A crossing or two is worth nothing at all.
+        /// Own lane, length for length. A crossing or two is worth nothing at all.
         /// </summary>
         float Shared(List<List<PointF>> routes, int wire)
         {

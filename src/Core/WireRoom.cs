@@ -24,10 +24,6 @@ namespace Eel.Core
     public static class WireRoom
     {
         /// <summary>
-        /// Not referred to in this class.
-        /// </summary>
-        const float Edges = 20f;
-        /// <summary>
         /// Also a margin added to the room each run of lanes needs, beyond one MinGap per lane.
         /// </summary>
         const float WorthCounting = 40f;
@@ -39,7 +35,7 @@ namespace Eel.Core
             /// <summary>Everything at or to the right of this is moved.</summary>
             public float X;
 
-            /// <summary>How far right; to the nearest foot, so dimensions stay tidy.</summary>
+            /// <summary>How far right; to the nearest unit, so dimensions stay tidy.</summary>
             public float Amount;
         }
 
@@ -117,7 +113,7 @@ namespace Eel.Core
 
                 float gap = rightEdge - leftEdge;
 
-                // How far to move, in feet: enough for as many lanes as the
+                // How far to move, in units: enough for as many lanes as the
                 // gap does not already hold respectably, and nothing more.
                 float shortfall = count * WireSpacing.MinGap + WorthCounting - gap;
                 if (shortfall < WorthMoving) continue;

@@ -44,11 +44,11 @@ namespace Eel.Core
 
             if (waypoints == null || waypoints.Count == 0)
             {
-                float dy = System.Math.Abs(source.Y - target.Y);
+                float dy = Math.Abs(source.Y - target.Y);
 
                 // Nearly level and a long way across: one straight run of
                 // wire with no jog on either end.
-                if (dy <= NearlyLevel && System.Math.Abs(source.X - target.X) > dy * 3)
+                if (dy <= NearlyLevel && Math.Abs(source.X - target.X) > dy * 3)
                     return Straight(source, target);
 
                 // Ends at the same height need no jog, so the route is just the two ends.
@@ -182,7 +182,7 @@ namespace Eel.Core
         /// Each route runs port out, across, and port in. Its first and last
         /// point have to stay exactly where they are - that is where the wire
         /// meets a component. Any run between them may be sharing a lane
-        /// with another wire: several wires that each travel for tens of feet
+        /// with another wire: several wires that each travel for tens of units
         /// at the same height collapse into one line and nothing in the
         /// drawing distinguishes them.
         /// 
@@ -378,7 +378,7 @@ namespace Eel.Core
             float bestRoom = Room(lanes, at, from, to, skip[0], skip[1]);
             bool movedTo = false;
 
-            // Seven-foot steps either side, keeping the one furthest from any
+            // Seven-unit steps either side, keeping the one furthest from any
             // lane already claimed.
             for (int step = 1; step <= 24; step++)
             {
@@ -568,7 +568,7 @@ namespace Eel.Core
 
         /// <summary>
         /// Every pair of parallel runs, on two wires that do not share an end,
-        /// that lie closer than a gap apart for a foot or more - longest first.
+        /// that lie closer than a gap apart for a unit or more - longest first.
         /// </summary>
         public static List<Overlap> Audit(IReadOnlyList<List<PointF>> routes)
         {
