@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
+using Eel.Core;
 using GH_IO.Serialization;
 using Grasshopper.Kernel;
 
@@ -13,9 +14,9 @@ namespace Eel.Gh.Legend
         /// <summary>
         /// Family colours are stored as ARGB integers so they compare and serialise directly.
         /// </summary>
-        readonly Dictionary<Eel.Core.WireFamily, int> _familyColours = DefaultFamilyColours();
+        readonly Dictionary<WireFamily, int> _familyColours = DefaultFamilyColours();
 
-        static Dictionary<Eel.Core.WireFamily, int> DefaultFamilyColours()
+        static Dictionary<WireFamily, int> DefaultFamilyColours()
         {
             // Unknown swatch names fall back to the first palette entry rather than failing.
             Color By(string name)
@@ -26,23 +27,23 @@ namespace Eel.Gh.Legend
                 return WirePalette.Swatches[0].Value;
             }
 
-            return new Dictionary<Eel.Core.WireFamily, int>
+            return new Dictionary<WireFamily, int>
             {
-                [Eel.Core.WireFamily.Text] = By("Graphite").ToArgb(),
-                [Eel.Core.WireFamily.Value] = By("Slate").ToArgb(),
-                [Eel.Core.WireFamily.Boolean] = By("Citron").ToArgb(),
-                [Eel.Core.WireFamily.Transform] = By("Gold").ToArgb(),
-                [Eel.Core.WireFamily.Curve] = By("Teal").ToArgb(),
-                [Eel.Core.WireFamily.Point] = By("Cyan").ToArgb(),
-                [Eel.Core.WireFamily.Vector] = By("Sky").ToArgb(),
-                [Eel.Core.WireFamily.Plane] = By("Blue").ToArgb(),
-                [Eel.Core.WireFamily.Surface] = By("Indigo").ToArgb(),
-                [Eel.Core.WireFamily.Brep] = By("Violet").ToArgb(),
-                [Eel.Core.WireFamily.SubD] = By("Purple").ToArgb(),
-                [Eel.Core.WireFamily.Mesh] = By("Moss").ToArgb(),
-                [Eel.Core.WireFamily.Display] = By("Fuchsia").ToArgb(),
-                [Eel.Core.WireFamily.Annotation] = By("Rose").ToArgb(),
-                [Eel.Core.WireFamily.Document] = By("Magenta").ToArgb(),
+                [WireFamily.Text] = By("Graphite").ToArgb(),
+                [WireFamily.Value] = By("Slate").ToArgb(),
+                [WireFamily.Boolean] = By("Citron").ToArgb(),
+                [WireFamily.Transform] = By("Gold").ToArgb(),
+                [WireFamily.Curve] = By("Teal").ToArgb(),
+                [WireFamily.Point] = By("Cyan").ToArgb(),
+                [WireFamily.Vector] = By("Sky").ToArgb(),
+                [WireFamily.Plane] = By("Blue").ToArgb(),
+                [WireFamily.Surface] = By("Indigo").ToArgb(),
+                [WireFamily.Brep] = By("Violet").ToArgb(),
+                [WireFamily.SubD] = By("Purple").ToArgb(),
+                [WireFamily.Mesh] = By("Moss").ToArgb(),
+                [WireFamily.Display] = By("Fuchsia").ToArgb(),
+                [WireFamily.Annotation] = By("Rose").ToArgb(),
+                [WireFamily.Document] = By("Magenta").ToArgb(),
             };
         }
 
@@ -63,17 +64,17 @@ namespace Eel.Gh.Legend
         /// <summary>
         /// Returns null only for a family with no stored colour.
         /// </summary>
-        public Color? ColourFor(Eel.Core.WireFamily family)
+        public Color? ColourFor(WireFamily family)
         {
             if (_familyColours.TryGetValue(family, out int argb))
                 return Color.FromArgb(argb);
             return null;
         }
 
-        public void SetFamilyColour(Eel.Core.WireFamily family, Color colour)
+        public void SetFamilyColour(WireFamily family, Color colour)
         {
             // Unknown is never given a colour, so it never gains a legend row.
-            if (family == Eel.Core.WireFamily.Unknown) return;
+            if (family == WireFamily.Unknown) return;
             _familyColours[family] = colour.ToArgb();
         }
 
@@ -121,10 +122,10 @@ namespace Eel.Gh.Legend
         }
 
         // The type families of the wires that carry no colour of their own, in the standard order.
-        public static List<Eel.Core.WireFamily> FamiliesInUse(GH_Document document)
+        public static List<WireFamily> FamiliesInUse(GH_Document document)
         {
-            var found = new HashSet<Eel.Core.WireFamily>();
-            if (document == null) return new List<Eel.Core.WireFamily>();
+            var found = new HashSet<WireFamily>();
+            if (document == null) return new List<WireFamily>();
 
             var store = DocumentBinder.For(document);
             foreach (var run in WireGraph.Runs(document, store))
@@ -132,11 +133,11 @@ namespace Eel.Gh.Legend
                 // Anything already given a colour takes those wires out of every family.
                 if (run.Style?.Colour.HasValue == true) continue;
                 var family = WireTypeReader.FamilyOf(run.Source);
-                if (family != Eel.Core.WireFamily.Unknown) found.Add(family);
+                if (family != WireFamily.Unknown) found.Add(family);
             }
 
             // Ordered fixes the output order regardless of discovery order.
-            return Eel.Core.WireTypes.Ordered.Where(found.Contains).ToList();
+            return WireTypes.Ordered.Where(found.Contains).ToList();
         }
 
         /// <summary>
@@ -173,7 +174,7 @@ namespace Eel.Gh.Legend
             writer.SetBoolean("EelShowLabels", _showLabels);
             writer.SetBoolean("EelAutoColour", _autoColour);
             // Only families in Ordered are written, keyed by their integer value.
-            foreach (var family in Eel.Core.WireTypes.Ordered)
+            foreach (var family in WireTypes.Ordered)
                 if (_familyColours.TryGetValue(family, out int argb))
                     writer.SetInt32("EelFamily" + (int)family, argb);
             // Meanings are written as a count followed by indexed key and text pairs; Read relies
@@ -200,7 +201,7 @@ namespace Eel.Gh.Legend
             b = _autoColour;
             if (reader.TryGetBoolean("EelAutoColour", ref b)) _autoColour = b;
 
-            foreach (var family in Eel.Core.WireTypes.Ordered)
+            foreach (var family in WireTypes.Ordered)
             {
                 // A family missing from the file keeps its default colour.
                 int argb = 0;
