@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Linq;
 using System.Windows.Forms;
+using Eel.Core;
 using Grasshopper;
 using Grasshopper.GUI;
 using Grasshopper.GUI.Canvas;
@@ -31,7 +32,7 @@ namespace Eel.Gh.Legend
             public Color Colour;
             public string Text;
             public bool Faint;
-            public Eel.Core.WireFamily Family;
+            public WireFamily Family;
             public bool IsFamily;
         }
 
@@ -60,11 +61,11 @@ namespace Eel.Gh.Legend
             // An undo or redo changes the settings without a click, so the knobs ease to them here too.
             Animate(Instances.ActiveCanvas);
 
-            // Width fits the widest text: 22 covers the swatch and its gap before the text, and
-            // the panel is never narrower than EelPanel.Width.
+            // Width fits the widest text after the swatch and its gap, and the panel is never
+            // narrower than EelPanel.Width.
             int width = TextRenderer.MeasureText("Legend", RowFont).Width;
             foreach (var row in _rows)
-                width = Math.Max(width, 22 + TextRenderer.MeasureText(row.Text, RowFont).Width);
+                width = Math.Max(width, (int)(SwatchSize + Gap) + TextRenderer.MeasureText(row.Text, RowFont).Width);
             float w = Math.Max(EelPanel.Width, Pad + width + 6 + Pad);
 
             float top = Pivot.Y + Pad;
@@ -105,12 +106,12 @@ namespace Eel.Gh.Legend
             _rows.Clear();
 
             if (_legend.AutoColour)
-                foreach (var family in Eel.Core.WireTypes.Ordered)
+                foreach (var family in WireTypes.Ordered)
                 {
                     var colour = _legend.ColourFor(family);
                     // A family with no stored colour gets no row.
                     if (colour == null) continue;
-                    _rows.Add(new Row { Colour = colour.Value, Text = Eel.Core.WireTypes.NameOf(family), Family = family, IsFamily = true });
+                    _rows.Add(new Row { Colour = colour.Value, Text = WireTypes.NameOf(family), Family = family, IsFamily = true });
                 }
 
             foreach (var colour in LegendComponent.ColoursInUse(Owner.OnPingDocument()))
@@ -245,7 +246,7 @@ namespace Eel.Gh.Legend
 
         // One item per swatch, in the same palette the wires use, so the legend and the document
         // speak the same language.
-        void Recolour(GH_Canvas canvas, Eel.Core.WireFamily family)
+        void Recolour(GH_Canvas canvas, WireFamily family)
         {
             var menu = new ContextMenuStrip();
             foreach (var swatch in WirePalette.Swatches)
@@ -299,17 +300,17 @@ namespace Eel.Gh.Legend
                 _timer = new Timer { Interval = 15 };
                 _timer.Tick += (s, a) =>
                 {
-                    float ta = _legend.AutoColour ? 1 : 0, tl = _legend.ShowLegend ? 1 : 0, tk = _legend.ShowLabels ? 1 : 0;
+                    float autoTarget = _legend.AutoColour ? 1 : 0, legendTarget = _legend.ShowLegend ? 1 : 0, labelsTarget = _legend.ShowLabels ? 1 : 0;
                     // Each 15 ms tick closes 30% of the remaining gap; from 0 towards 1 that gives
                     // 0.3, 0.51, 0.657 and so on.
-                    _autoOn += (ta - _autoOn) * 0.3f;
-                    _legendOn += (tl - _legendOn) * 0.3f;
-                    _labelsOn += (tk - _labelsOn) * 0.3f;
+                    _autoOn += (autoTarget - _autoOn) * 0.3f;
+                    _legendOn += (legendTarget - _legendOn) * 0.3f;
+                    _labelsOn += (labelsTarget - _labelsOn) * 0.3f;
                     // Once all three are within 0.01 of their targets they snap exactly and the
                     // timer stops, so it does not tick forever.
-                    if (Math.Abs(ta - _autoOn) < 0.01f && Math.Abs(tl - _legendOn) < 0.01f && Math.Abs(tk - _labelsOn) < 0.01f)
+                    if (Math.Abs(autoTarget - _autoOn) < 0.01f && Math.Abs(legendTarget - _legendOn) < 0.01f && Math.Abs(labelsTarget - _labelsOn) < 0.01f)
                     {
-                        _autoOn = ta; _legendOn = tl; _labelsOn = tk;
+                        _autoOn = autoTarget; _legendOn = legendTarget; _labelsOn = labelsTarget;
                         _timer.Stop();
                     }
                     canvas?.Invalidate();

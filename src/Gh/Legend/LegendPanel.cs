@@ -191,7 +191,7 @@ namespace Eel.Gh.Legend
                     // Matched on the text, so a meaning that is literally "unnamed" is dimmed too.
                     bool unnamed = row.Value == "unnamed";
                     graphics.DrawString(row.Value, text, unnamed ? quiet : ink,
-                        new RectangleF(swatch.Right + 8, y, box.Right - swatch.Right - 8 - Pad, Row), format);
+                        new RectangleF(swatch.Right + Gap, y, box.Right - swatch.Right - Gap - Pad, Row), format);
                     y += Row;
                 }
             }
