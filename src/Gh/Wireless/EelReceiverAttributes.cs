@@ -29,16 +29,16 @@ namespace Eel.Gh.Wireless
 
         protected override bool PointsLeft { get { return false; } }
         /// <summary>
-        /// Reserves room ahead of the swatch for the menu button, 16 plus 6 pixels.
+        /// Reserves room ahead of the swatch for the menu button and a gap.
         /// </summary>
-        protected override float LeadingWidth { get { return MenuSize + 6; } }
+        protected override float LeadingWidth { get { return MenuSize + Gap; } }
 
         protected override void Layout()
         {
             base.Layout();
             // Must follow base.Layout, which sets Bounds; the button is placed relative to the
             // final tag.
-            _menu = new RectangleF(Bounds.Left + 8, Bounds.Top + 5, MenuSize, MenuSize);
+            _menu = new RectangleF(Bounds.Left + Pad, Bounds.Top + 5, MenuSize, MenuSize);
         }
 
         protected override void RenderExtras(GH_Canvas canvas, Graphics graphics)

@@ -7,7 +7,6 @@ using Grasshopper.GUI;
 using Grasshopper.GUI.Canvas;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Attributes;
-using Eel;
 
 namespace Eel.Gh.Wireless
 {
@@ -163,7 +162,7 @@ namespace Eel.Gh.Wireless
                 return;
             }
 
-            var level = graphics.SmoothingMode;
+            var smoothing = graphics.SmoothingMode;
             // Previous smoothing is restored in finally, since the Graphics is shared with the
             // rest of the canvas.
             graphics.SmoothingMode = SmoothingMode.AntiAlias;
@@ -189,7 +188,7 @@ namespace Eel.Gh.Wireless
             }
             finally
             {
-                graphics.SmoothingMode = level;
+                graphics.SmoothingMode = smoothing;
             }
         }
 
