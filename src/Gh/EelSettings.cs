@@ -242,13 +242,9 @@ namespace Eel.Gh
 				canvas.Invalidate();
 			}
 
-			var editor = Instances.DocumentEditor;
-			if (editor != null)
-			{
-				editor.SetStatusBarEvent(new GH_RuntimeMessage(
-					"Widened " + cuts.Count + " channel(s), moving " + moved.Count + " object(s)",
-					GH_RuntimeMessageLevel.Blank));
-			}
+			Instances.DocumentEditor?.SetStatusBarEvent(new GH_RuntimeMessage(
+				"Widened " + cuts.Count + " channel(s), moving " + moved.Count + " object(s)",
+				GH_RuntimeMessageLevel.Blank));
 		}
 
 		/// <summary>
