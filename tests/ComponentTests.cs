@@ -203,10 +203,14 @@ namespace Eel.Tests
             foreach (var text in new[] { "  hot ", " " })
             {
                 legend.Attributes.RespondToMouseDown(canvas, Host.Mouse(Host.Centre(Host.Field<RectangleF>(named, "Box"))));
-                var box = Host.OpenedMenu().Items.OfType<ToolStripTextBox>().Single();
+                var naming = Host.OpenedMenu();
+                var box = naming.Items.OfType<ToolStripTextBox>().Single();
                 box.Text = text;
                 typeof(ToolStripTextBox).GetMethod("OnKeyDown", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
                     .Invoke(box, new object[] { new KeyEventArgs(Keys.Return) });
+                // Closed from Return, the menu still holds the keyboard, so it must not be freed.
+                Application.DoEvents();
+                Assert.False(naming.IsDisposed);
                 if (text != " ") Assert.Equal("hot", legend.MeaningFor(Color.Red));
             }
             Assert.Equal(string.Empty, legend.MeaningFor(Color.Red));

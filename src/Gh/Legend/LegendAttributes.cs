@@ -286,7 +286,8 @@ namespace Eel.Gh.Legend
                 canvas.Invalidate();
                 menu.Close();
             };
-            WirePalette.DisposeOnClose(menu);
+            // Not freed on close: under Mono a menu closed from Return keeps the keyboard until the
+            // next click, and a freed one there ends the program.
             menu.Show(canvas, canvas.PointToClient(Control.MousePosition));
         }
 
